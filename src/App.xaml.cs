@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace synthesiser
+{
+    public partial class App : Application
+    {
+    }
+}
