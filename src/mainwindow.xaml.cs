@@ -260,6 +260,7 @@ namespace synthesiser
             {
                 SynthSerialPort.PortName = ComboBox_ComPortSelection.SelectedItem.ToString();
                 SynthSerialPort.BaudRate = 9600;
+                SynthSerialPort.Encoding = System.Text.Encoding.GetEncoding(28591);
                 // If Open throws, the lines below are not reached, so Connect, Play and the port
                 // list stay in their previous state.
                 SynthSerialPort.Open();
@@ -278,9 +279,9 @@ namespace synthesiser
         private void TestBox_BPM_KeyDown(object sender, KeyEventArgs e)
         {
             string  tempIsNummeric = e.Key.ToString() ;
-            // Keeps only keys whose Key name starts with 'D', such as the top-row digits D0 to D9.
+            // Keeps only the top-row digits D0 to D9, the Key names of 'D' plus one digit.
             // Every other key is marked handled and never reaches the box.
-            if (tempIsNummeric[0] == 'D')
+            if (tempIsNummeric[0] == 'D' && tempIsNummeric.Length == 2)
             {
                 e.Handled = false;
             }
