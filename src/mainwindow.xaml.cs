@@ -55,6 +55,11 @@ namespace synthesiser
         /// </summary>
         private bool isPlaying = false;  // only set to false when Stop/Pause Button Active
 
+        /// <summary>
+        /// Counts the calls of startPlaying, so a loop can tell that a newer call has taken over.
+        /// </summary>
+        private int playRun = 0;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -261,9 +266,17 @@ namespace synthesiser
                 SynthSerialPort.PortName = ComboBox_ComPortSelection.SelectedItem.ToString();
                 SynthSerialPort.BaudRate = 9600;
                 SynthSerialPort.Encoding = System.Text.Encoding.GetEncoding(28591);
-                // If Open throws, the lines below are not reached, so Connect, Play and the port
-                // list stay in their previous state.
-                SynthSerialPort.Open();
+                // If the port is in use or gone, Open throws: the user is told, and Connect, Play and
+                // the port list stay in their previous state.
+                try
+                {
+                    SynthSerialPort.Open();
+                }
+                catch (Exception ex) when (ex is UnauthorizedAccessException || ex is System.IO.IOException)
+                {
+                    MessageBox.Show(ex.Message);
+                    return;
+                }
             }
             else if (ComboBox_ComPortSelection.SelectedItem.ToString() == "Debug Port")
             {
@@ -279,9 +292,9 @@ namespace synthesiser
         private void TestBox_BPM_KeyDown(object sender, KeyEventArgs e)
         {
             string  tempIsNummeric = e.Key.ToString() ;
-            // Keeps only the top-row digits D0 to D9, the Key names of 'D' plus one digit.
-            // Every other key is marked handled and never reaches the box.
-            if (tempIsNummeric[0] == 'D' && tempIsNummeric.Length == 2)
+            // Keeps only the digits: top-row D0 to D9, the Key names of 'D' plus one digit, and
+            // NumPad0 to NumPad9. Every other key is marked handled and never reaches the box.
+            if ((tempIsNummeric[0] == 'D' && tempIsNummeric.Length == 2) || tempIsNummeric.StartsWith("NumPad"))
             {
                 e.Handled = false;
             }
@@ -294,14 +307,28 @@ namespace synthesiser
         /// <summary>
         /// Runs on the UI thread, so the loop sees isPlaying change when Play is clicked again.
         /// Every click calls this method. A stopping click starts a call whose loop exits at once.
-        /// The running loop exits when its current delay ends.
+        /// The running loop exits when its current delay ends, even if Play was clicked again
+        /// meanwhile, since a newer call has then taken over.
         /// </summary>
         async void startPlaying()
         {
+            int thisRun = ++playRun;
+
             // The tempo is read once per start. The BPM box stays disabled while playing so it
             // cannot change mid-loop. Example: 120 BPM gives 60 / 120 = 0.5 s, which is 500 ms per
             // step.
-            var delayBetweenSamples = Convert.ToInt32((60 / double.Parse(TestBox_BPM.Text))*1000);
+            double bpm;
+            var delayBetweenSamples = double.TryParse(TestBox_BPM.Text, out bpm) && bpm > 0 ? Convert.ToInt32((60 / bpm)*1000) : 0;
+
+            // An empty, zero or non-numeric BPM, or one so high that a step rounds to 0 ms, gives
+            // no tempo to play at: the button and BPM box go back to their stopped state.
+            if (delayBetweenSamples < 1)
+            {
+                isPlaying = false;
+                Btn_Play.Content = "Play";
+                TestBox_BPM.IsEnabled = true;
+                return;
+            }
 
             int indexInSample = 0; 
 
@@ -328,6 +355,9 @@ namespace synthesiser
                 // Yielding here keeps the window responsive and gives a Stop click the chance to
                 // clear isPlaying before the next step is sent.
                 await Task.Delay(delayBetweenSamples);   // Length of Sample Period
+
+                // A newer call, from a Stop or Play click, owns the steps and the grid now.
+                if (thisRun != playRun) return;
                 
             }
             // 8 matches no case in disableGrid, so every step is re-enabled and un-highlighted
