@@ -372,18 +372,16 @@ namespace synthesiser
         /// <param name="transmittstring"></param>
         private void uiPrint(String transmittstring)
         {
-            var charArray = transmittstring.ToCharArray();
-
             // Reading the char as int gives the scaled 0–255 volume, not the slider percentage.
-            int volume = charArray[0];
+            int volume = transmittstring[0];
             // Shifts off the two low bits, leaving the combined octave and note index built in
             // getTransmittString.
-            var octave = charArray[1] >> 2;
+            var pitchIndex = transmittstring[1] >> 2;
             // Keeps only the two low bits of the tone character.
-            var noteIndex = charArray[1] & 0b00000011;
+            var waveFormIndex = transmittstring[1] & 0b00000011;
           
 
-            TextBox_ConsoleView.Text += volume.ToString() + "," + octave.ToString() + "," + noteIndex.ToString() + Environment.NewLine;
+            TextBox_ConsoleView.Text += volume.ToString() + "," + pitchIndex.ToString() + "," + waveFormIndex.ToString() + Environment.NewLine;
             TextBox_ConsoleView.ScrollToEnd();
 
         }
@@ -398,8 +396,8 @@ namespace synthesiser
             // Combines octave and note into one index, octave-major, so each octave spans
             // listOfAllNotes.Count slots. Example: octave "2" (index 1) and note "c" (index 2)
             // give 1 * 3 + 2 = 5.
-            var peripheral = (OctavesLookUpTable [dataPacket[0]] * listOfAllNotes.Count) + NotesLookUpTable[dataPacket[1]];
-            var onLine     = WavesLookUpTable[dataPacket[2]];
+            var pitchIndex = (OctavesLookUpTable [dataPacket[0]] * listOfAllNotes.Count) + NotesLookUpTable[dataPacket[1]];
+            var waveFormIndex = WavesLookUpTable[dataPacket[2]];
             // Scales the 0–100 slider percentage to 0–255. Convert.ToInt32 rounds halves to even,
             // so 50 gives 127.5, which becomes 128, and 100 gives 255.
             var volume     = Convert.ToInt32(2.55 * int.Parse(dataPacket[3]));
@@ -407,13 +405,13 @@ namespace synthesiser
             // The low two bits carry the waveform index and the bits above carry the combined
             // octave and note. Example: index 5 with "rect" (1) gives 5 * 4 + 1 = 21. With the
             // current lists the largest value is 8 * 4 + 1 = 33.
-            int  byteArray         = (peripheral * 4) + onLine;
-            var oneChar            = Convert.ToChar(volume);
-            var twoChar            = Convert.ToChar(byteArray);
+            int  toneCode          = (pitchIndex * 4) + waveFormIndex;
+            var volumeChar         = Convert.ToChar(volume);
+            var toneChar           = Convert.ToChar(toneCode);
 
             // The packet is always two characters: volume first, then tone. The order must match
             // what the hardware and uiPrint expect.
-            return oneChar.ToString() + twoChar.ToString();
+            return volumeChar.ToString() + toneChar.ToString();
         }
 
         /// <summary>
