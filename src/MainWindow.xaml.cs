@@ -291,10 +291,10 @@ namespace synthesiser
 
         private void TestBox_BPM_KeyDown(object sender, KeyEventArgs e)
         {
-            string  tempIsNummeric = e.Key.ToString() ;
+            string  keyName = e.Key.ToString() ;
             // Keeps only the digits: top-row D0 to D9, the Key names of 'D' plus one digit, and
             // NumPad0 to NumPad9. Every other key is marked handled and never reaches the box.
-            if ((tempIsNummeric[0] == 'D' && tempIsNummeric.Length == 2) || tempIsNummeric.StartsWith("NumPad"))
+            if ((keyName[0] == 'D' && keyName.Length == 2) || keyName.StartsWith("NumPad"))
             {
                 e.Handled = false;
             }
@@ -420,37 +420,37 @@ namespace synthesiser
         /// </summary>
         private List<string> getTone(int index)
         {
-            List<string> getTone = new List<string>();
+            List<string> tone = new List<string>();
 
             switch (index)
             {
                 case 0:
-                    getTone = new List<string>() {ComboBox_Oct_0.SelectedItem.ToString(),ComboBox_Tone_0.SelectedItem.ToString(),ComboBox_WaveForm_0.SelectedItem.ToString(),Math.Round(Silder_Tone_Volume_0.Value).ToString()};
+                    tone = new List<string>() {ComboBox_Oct_0.SelectedItem.ToString(),ComboBox_Tone_0.SelectedItem.ToString(),ComboBox_WaveForm_0.SelectedItem.ToString(),Math.Round(Silder_Tone_Volume_0.Value).ToString()};
                     break;
                 case 1:
-                    getTone = new List<string>() { ComboBox_Oct_1.SelectedItem.ToString(), ComboBox_Tone_1.SelectedItem.ToString(), ComboBox_WaveForm_1.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_1.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_1.SelectedItem.ToString(), ComboBox_Tone_1.SelectedItem.ToString(), ComboBox_WaveForm_1.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_1.Value).ToString() };
                     break;
                 case 2:
-                    getTone = new List<string>() { ComboBox_Oct_2.SelectedItem.ToString(), ComboBox_Tone_2.SelectedItem.ToString(), ComboBox_WaveForm_2.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_2.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_2.SelectedItem.ToString(), ComboBox_Tone_2.SelectedItem.ToString(), ComboBox_WaveForm_2.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_2.Value).ToString() };
                     break;
                 case 3:
-                    getTone = new List<string>() { ComboBox_Oct_3.SelectedItem.ToString(), ComboBox_Tone_3.SelectedItem.ToString(), ComboBox_WaveForm_3.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_3.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_3.SelectedItem.ToString(), ComboBox_Tone_3.SelectedItem.ToString(), ComboBox_WaveForm_3.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_3.Value).ToString() };
                     break;
                 case 4:
-                    getTone = new List<string>() { ComboBox_Oct_4.SelectedItem.ToString(), ComboBox_Tone_4.SelectedItem.ToString(), ComboBox_WaveForm_4.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_4.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_4.SelectedItem.ToString(), ComboBox_Tone_4.SelectedItem.ToString(), ComboBox_WaveForm_4.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_4.Value).ToString() };
                     break;
                 case 5:
-                    getTone = new List<string>() { ComboBox_Oct_5.SelectedItem.ToString(), ComboBox_Tone_5.SelectedItem.ToString(), ComboBox_WaveForm_5.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_5.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_5.SelectedItem.ToString(), ComboBox_Tone_5.SelectedItem.ToString(), ComboBox_WaveForm_5.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_5.Value).ToString() };
                     break;
                 case 6:
-                    getTone = new List<string>() { ComboBox_Oct_6.SelectedItem.ToString(), ComboBox_Tone_6.SelectedItem.ToString(), ComboBox_WaveForm_6.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_6.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_6.SelectedItem.ToString(), ComboBox_Tone_6.SelectedItem.ToString(), ComboBox_WaveForm_6.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_6.Value).ToString() };
                     break;
                 case 7:
-                    getTone = new List<string>() { ComboBox_Oct_7.SelectedItem.ToString(), ComboBox_Tone_7.SelectedItem.ToString(), ComboBox_WaveForm_7.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_7.Value).ToString() };
+                    tone = new List<string>() { ComboBox_Oct_7.SelectedItem.ToString(), ComboBox_Tone_7.SelectedItem.ToString(), ComboBox_WaveForm_7.SelectedItem.ToString(), Math.Round(Silder_Tone_Volume_7.Value).ToString() };
                     break;
             }
 
-            return getTone;
+            return tone;
         }
 
         /// <summary>
