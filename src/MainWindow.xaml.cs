@@ -53,7 +53,7 @@ namespace synthesiser
         /// <summary>
         /// Toggled by the Play button and read by the playback loop on each pass.
         /// </summary>
-        private bool isPlaying = false;  // only set to false when Stop/Pause Button Active
+        private bool isPlaying = false;  // set to false by a Stop click, or by a BPM that gives no tempo
 
         /// <summary>
         /// Counts the calls of startPlaying, so a loop can tell that a newer call has taken over.
