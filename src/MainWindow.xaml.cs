@@ -399,7 +399,7 @@ namespace synthesiser
             var pitchIndex = (OctavesLookUpTable [dataPacket[0]] * listOfAllNotes.Count) + NotesLookUpTable[dataPacket[1]];
             var waveFormIndex = WavesLookUpTable[dataPacket[2]];
             // Scales the 0–100 slider percentage to 0–255. Convert.ToInt32 rounds halves to even,
-            // so 50 gives 127.5, which becomes 128, and 100 gives 255.
+            // but 2.55 * 50 is just under 127.5 as a double, so 50 gives 127, and 100 gives 255.
             var volume     = Convert.ToInt32(2.55 * int.Parse(dataPacket[3]));
 
             // The low two bits carry the waveform index and the bits above carry the combined
